@@ -1,12 +1,13 @@
 // The small shop scene that the example runs the plug-in in and that the tests start from. The shop's
-// back wall stands at z = 5 with the mirror in it; the player stands 3 m in front of the mirror.
+// back wall stands at z = 5 with the mirror in it, and the floor runs on out of it; the player stands
+// 3 m in front of the mirror.
 using UnityEngine;
 
 public static class ShopScene
 {
     public static void Build()
     {
-        Box("Floor", new Vector3(0f, -0.05f, 0f), new Vector3(12f, 0.1f, 10f));
+        Box("Floor", new Vector3(0f, -0.05f, 3f), new Vector3(12f, 0.1f, 10f));
         GameObject player = new GameObject("Player");
         player.transform.position = new Vector3(0f, 0f, 2f);
         player.AddComponent<PlayerAvatar>();
@@ -19,9 +20,9 @@ public static class ShopScene
         Box("Side Wall", new Vector3(1.35f, 1.5f, 3f), new Vector3(0.2f, 3f, 4.2f));
         Box("Door Step", new Vector3(0f, 0.1f, 5.35f), new Vector3(2f, 0.2f, 0.3f));
         Box("High Shelf", new Vector3(1f, 1.5f, 5.35f), new Vector3(1f, 0.4f, 0.3f));
-        Box("Air Wall", new Vector3(0f, 1.5f, 12f), new Vector3(20f, 3f, 0.1f)).gameObject.layer = LayerMask.NameToLayer("PlayerOnlyCollision");
+        Box("Air Wall", new Vector3(0f, 1.5f, 14f), new Vector3(20f, 3f, 0.1f)).gameObject.layer = LayerMask.NameToLayer("PlayerOnlyCollision");
 
-        Mesh("Sidewalk", new Vector3(0f, 0f, 8f), new Vector3(12f, 0.2f, 4f));
+        Mesh("Sidewalk", new Vector3(0f, 0f, 10f), new Vector3(12f, 0.2f, 4f));
         Mesh("Road", new Vector3(0f, 0f, 40f), new Vector3(10f, 0.1f, 50f));
         Mesh("Sign", new Vector3(4f, 0f, 10f), new Vector3(1f, 4f, 0.2f));
         Mesh("Roof", new Vector3(0f, 3f, 3f), new Vector3(12f, 0.2f, 10f));

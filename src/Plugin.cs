@@ -37,11 +37,11 @@ namespace ShopOutsideSimple
         private static int _stepCleared;
 
         /// <summary>
-        /// Messages are dropped until Awake has set Log.
+        /// Messages are dropped until Awake has set Log. Verbose writes only while 详细日志 is on.
         /// </summary>
         internal static void LogInfo(string msg) { if (Log != null) Log.LogInfo(msg); }
         internal static void LogWarn(string msg) { if (Log != null) Log.LogWarning(msg); }
-        internal static void Verbose(string msg) { if (Log != null) Log.LogDebug(msg); }
+        internal static void Verbose(string msg) { if (Log != null && _verbose != null && _verbose.Value) Log.LogDebug(msg); }
 
         private void Awake()
         {
@@ -138,9 +138,9 @@ namespace ShopOutsideSimple
 
             try
             {
-                // Step clearing runs only in the scan that switches the wall off, because the flag
-                // is cleared here and set only after a real disable; later scans return early once
-                // _wallDone is true.
+                // Step clearing runs only in a scan that chooses the wall, because the flag is
+                // cleared here and set once the wall is chosen; later scans return early once
+                // _wallDone is true. A dry run never sets that, so it logs the steps on each scan.
                 _openReady = false;
                 DisableMirrorBackWall();
                 if (_openReady && _clearStep != null && _clearStep.Value) ClearStepAtOpening();
@@ -249,6 +249,13 @@ namespace ShopOutsideSimple
                 return;
             }
 
+            // 记下开口几何，供后面清理门口那些低矮台阶用
+            _openCenter = mc;
+            // The opening box is the mirror footprint plus 0.6 m each side and 2.4 m tall around
+            // its centre. Mirror extents x 1, z 0.1 give half sizes 1.6 × 1.2 × 0.7.
+            _openHalf = new Vector3(mb.extents.x + 0.6f, 1.2f, mb.extents.z + 0.6f);
+            _openReady = true;
+
             string name = best.gameObject.name + "（" + best.GetType().Name + "，" + best.bounds.size + "）";
             // In test mode the wall is never marked done, so this line repeats on every 10 s scan.
             if (_dryRun != null && _dryRun.Value)
@@ -261,12 +268,6 @@ namespace ShopOutsideSimple
             best.enabled = false;
             _wallOff++;
             _wallDone = true;
-            // 记下开口几何，供后面清理门口那些低矮台阶用
-            _openCenter = mc;
-            // The opening box is the mirror footprint plus 0.6 m each side and 2.4 m tall around
-            // its centre. Mirror extents x 1, z 0.1 give half sizes 1.6 × 1.2 × 0.7.
-            _openHalf = new Vector3(mb.extents.x + 0.6f, 1.2f, mb.extents.z + 0.6f);
-            _openReady = true;
             LogInfo("[商店外区域] 已关闭镜子正后方那面墙：" + name + " ｜ " + bestInfo + " ｜ 累计 " + _wallOff + " 次");
         }
 

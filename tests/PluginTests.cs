@@ -235,5 +235,37 @@ namespace ShopOutsideSimple.Tests
 
             Assert.False(Find("Back Wall").enabled);
         }
+
+        [Fact]
+        public void ScanDetailsAreLoggedOnlyWithVerboseOn()
+        {
+            const string dryRun = "[调试]\n只检测不修改 = true\n";
+            Start(On + dryRun + "详细日志 = true\n");
+            EngineLoop.RunFrame(0.1f);
+
+            Assert.Contains("[Debug  :商店外区域] 候选 Back Wall（BoxCollider", _log.ToString());
+
+            _log.GetStringBuilder().Clear();
+            Start(On + dryRun);
+            EngineLoop.RunFrame(0.1f);
+
+            Assert.DoesNotContain("[Debug", _log.ToString());
+        }
+
+        [Fact]
+        public void ADryRunLogsEachWouldBeChangeAndChangesNothing()
+        {
+            Start(On + "移除空气墙 = true\n[调试]\n只检测不修改 = true\n");
+            string before = SceneState();
+
+            EngineLoop.RunFrame(0.1f);
+
+            Assert.Equal(before, SceneState());
+            string log = _log.ToString();
+            Assert.Contains("会关闭的墙：Back Wall", log);
+            Assert.Contains("会清理的台阶：Door Step", log);
+            Assert.Contains("会关闭的隐形墙：Air Wall", log);
+            Assert.Contains("会补碰撞的地面：Sidewalk", log);
+        }
     }
 }
