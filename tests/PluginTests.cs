@@ -13,6 +13,7 @@ namespace ShopOutsideSimple.Tests
 {
     public sealed class PluginTests : IDisposable
     {
+        private const string CfgPath = "BepInEx/config/modder.ShopOutsideSimple.cfg";
         private const string On = "[商店外区域]\n允许走出商店 = true\n";
         private readonly TextWriter _console = Console.Out;
         private readonly StringWriter _log = new StringWriter();
@@ -33,10 +34,9 @@ namespace ShopOutsideSimple.Tests
             {
                 f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
             }
-            const string path = "BepInEx/config/modder.ShopOutsideSimple.cfg";
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            if (cfg == null) File.Delete(path);
-            else File.WriteAllText(path, cfg);
+            Directory.CreateDirectory(Path.GetDirectoryName(CfgPath));
+            if (cfg == null) File.Delete(CfgPath);
+            else File.WriteAllText(CfgPath, cfg);
             new GameObject("BepInEx").AddComponent<Plugin>();
             ShopScene.Build();
             if (inShop) ShopScene.EnterShop();
@@ -65,7 +65,7 @@ namespace ShopOutsideSimple.Tests
             Start(null);
 
             Assert.Contains("[Info   :商店外区域] [商店外区域] v0.1.0 已加载", _log.ToString());
-            string cfg = File.ReadAllText("BepInEx/config/modder.ShopOutsideSimple.cfg");
+            string cfg = File.ReadAllText(CfgPath);
             string[] defaults = { "允许走出商店 = false", "镜子搜索扩边(米) = 0.6", "移除空气墙 = false", "补外部碰撞 = true", "只检测不修改 = false", "清理门口台阶 = true", "详细日志 = false" };
             Assert.All(defaults, line => Assert.Contains(line + "\n", cfg));
         }
