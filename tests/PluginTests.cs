@@ -42,22 +42,17 @@ namespace ShopOutsideSimple.Tests
             if (inShop) ShopScene.EnterShop();
         }
 
-        private static Collider Find(string name)
+        private static Collider[] Colliders()
         {
-            return UnityEngine.Object.FindObjectsByType<Collider>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(c => c.name == name);
+            return UnityEngine.Object.FindObjectsByType<Collider>(FindObjectsInactive.Include, FindObjectsSortMode.None);
         }
 
-        private static bool HasMeshCollider(string name)
-        {
-            return UnityEngine.Object.FindObjectsByType<MeshCollider>(FindObjectsInactive.Include, FindObjectsSortMode.None).Any(c => c.name == name);
-        }
+        private static Collider Find(string name) => Colliders().First(c => c.name == name);
+
+        private static bool HasMeshCollider(string name) => Colliders().Any(c => c is MeshCollider && c.name == name);
 
         // Each collider's name and state, the MeshColliders added among them.
-        private static string SceneState()
-        {
-            return string.Join(" ", UnityEngine.Object.FindObjectsByType<Collider>(FindObjectsInactive.Include, FindObjectsSortMode.None)
-                .Select(c => c.name + ":" + c.GetType().Name + ":" + c.enabled));
-        }
+        private static string SceneState() => string.Join(" ", Colliders().Select(c => c.name + ":" + c.GetType().Name + ":" + c.enabled));
 
         [Fact]
         public void LoadingLogsAndWritesTheSevenSettingsWithTheirDefaults()
