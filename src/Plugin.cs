@@ -160,7 +160,7 @@ namespace ShopOutsideSimple
             catch (Exception e) { Verbose("补碰撞失败：" + e.Message); }
         }
 
-        // ------------------ 1) 只拆镜子正后方的那一面墙 ------------------
+        // ------------------ 只拆镜子正后方的那一面墙 ------------------
 
         private static void DisableMirrorBackWall()
         {
@@ -271,7 +271,7 @@ namespace ShopOutsideSimple
             LogInfo("[商店外区域] 已关闭镜子正后方那面墙：" + name + " ｜ " + bestInfo + " ｜ 累计 " + _wallOff + " 次");
         }
 
-        // ------------------ 1.5) 清理开口处低矮台阶 / 门槛 ------------------
+        // ------------------ 清理开口处低矮台阶 / 门槛 ------------------
 
         private static void ClearStepAtOpening()
         {
@@ -419,7 +419,7 @@ namespace ShopOutsideSimple
             return got;
         }
 
-        // ------------------ 2) 给外部「薄地面」补碰撞 ------------------
+        // ------------------ 给外部「薄地面」补碰撞 ------------------
 
         private static void AddOutsideGround()
         {
@@ -502,7 +502,7 @@ namespace ShopOutsideSimple
             }
         }
 
-        // ------------------ 3) 移除 PlayerOnlyCollision 图层的空气墙 ------------------
+        // ------------------ 移除 PlayerOnlyCollision 图层的空气墙 ------------------
 
         private static void RemovePlayerOnlyWalls()
         {
