@@ -374,8 +374,8 @@ namespace ShopOutsideSimple
 
             try
             {
-                MirrorReflection[] all2 = UnityEngine.Object.FindObjectsByType<MirrorReflection>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-                if (all2 != null && all2.Length > 0 && all2[0] != null) return all2[0].transform;
+                MirrorReflection[] reflections = UnityEngine.Object.FindObjectsByType<MirrorReflection>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+                if (reflections != null && reflections.Length > 0 && reflections[0] != null) return reflections[0].transform;
             }
             catch { }
 
@@ -459,10 +459,10 @@ namespace ShopOutsideSimple
 
                 // 薄地面：某一维很薄(<1m) 且另一维有一定长度(>4m)
                 float thin = Mathf.Min(b.size.x, Mathf.Min(b.size.y, b.size.z));
-                float long_ = Mathf.Max(b.size.x, b.size.z);
+                float longSide = Mathf.Max(b.size.x, b.size.z);
                 // A mesh 10 × 0.2 × 3 m has thin 0.2 and long 10, so it qualifies. A 3 × 0.2 × 3 m
                 // tile does not.
-                bool thinEnough = thin < 1f && long_ > 4f;
+                bool thinEnough = thin < 1f && longSide > 4f;
 
                 // 名字匹配只用于日志里区分命中方式
                 string nm = mf.gameObject.name ?? "";
